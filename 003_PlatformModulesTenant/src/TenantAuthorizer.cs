@@ -2,11 +2,12 @@
  * Answers access questions by comparing requested ids with the injected current tenant and branch
  * contexts, which are read on each call.
  */
+using Platform.Modules.Inventory;
 using Platform.Shared.Contracts;
 
 namespace Platform.Modules.Tenant;
 
-public sealed class TenantAuthorizer : ITenantAuthorizer
+public sealed class TenantAuthorizer : ITenantAuthorizer, IInventoryAuthorization
 {
     private ITenantContext _tenant;
     private IBranchContext _branch;
@@ -24,4 +25,6 @@ public sealed class TenantAuthorizer : ITenantAuthorizer
     /// tenant is refused.
     /// </summary>
     public bool CanAccessBranch(Guid tenantId, Guid branchId) => CanAccessTenant(tenantId) && _branch.BranchId == branchId;
+
+    public bool CanAccess(Guid tenantId, Guid branchId) => CanAccessBranch(tenantId, branchId);
 }
