@@ -81,7 +81,7 @@ public sealed class InventoryTests
     }
 
     [Fact]
-    public void A_repeated_key_returns_the_first_result_and_a_blank_key_is_refused()
+    public void A_repeated_key_returns_the_first_result_only_in_its_scope_and_operation_and_a_blank_key_is_refused()
     {
         var warehouse = Warehouse();
         var key = Key();
@@ -89,6 +89,12 @@ public sealed class InventoryTests
         Assert.Same(first, Purchase(warehouse, 9, key));
         Assert.Single(_service.Movements);
         Assert.Throws<ArgumentException>(() => Purchase(warehouse, 5, new IdempotencyKey(" ")));
+        Assert.Equal(StockMovementKind.Adjustment, _service.Adjust(new AdjustStockRequest(_tenant, _branch, warehouse, _product, 1, Guid.NewGuid(), "found", key)).Kind);
+        var other = Guid.NewGuid();
+        _context.Set(other);
+        var otherWarehouse = _service.CreateWarehouse(new CreateWarehouseRequest(other, _branch, "Other", key)).Id;
+        Assert.Equal(other, _service.Append(new AppendStockRequest(other, _branch, otherWarehouse, _product, 5, StockMovementKind.Purchase, Guid.NewGuid(), key)).TenantId);
+        Assert.Equal(3, _service.Movements.Count);
     }
 
     [Fact]

@@ -34,7 +34,7 @@ public sealed class TenantTests
     }
 
     [Fact]
-    public void Configuration_merges_levels_case_insensitively_with_the_department_last()
+    public void Configuration_merges_levels_case_insensitively_with_the_department_last_and_only_within_the_tenant()
     {
         var department = Guid.NewGuid();
         _registry.AddDepartment(new DepartmentDto(department, _company, _branch, "Kitchen"));
@@ -45,6 +45,10 @@ public sealed class TenantTests
         _registry.SetConfiguration("branch", _branch, new ConfigurationValue("printer", "p0"));
         var values = _registry.ResolveConfiguration(_company, _branch, department).Values;
         Assert.Equal(("light", "p1", 2), (values["THEME"], values["printer"], values.Count));
+        var other = Guid.NewGuid();
+        _registry.AddCompany(new CompanyDto(other, "Other"));
+        Assert.Throws<InvalidOperationException>(() => _registry.ResolveConfiguration(other, _branch));
+        Assert.Throws<InvalidOperationException>(() => _registry.ResolveConfiguration(other, null, department));
     }
 
     [Fact]

@@ -2,12 +2,14 @@
  * An in-memory stock ledger for warehouses, recipes and stock movements, where a product's balance
  * is the sum of its signed movement quantities. Methods that take a tenant and branch first check
  * access through the injected authorization. CreateWarehouse, Append, Transfer, Adjust and Consume
- * then run through Execute, which stores each result under its idempotency key, so a repeated key
- * returns the first result and appends nothing. AppendCore is the one place where movements are
+ * then run through Execute, which stores each result under its tenant, branch, operation and
+ * idempotency key, so a repeated key in the same scope and operation returns the first result and
+ * appends nothing. AppendCore is the one place where movements are
  * created, and it first confirms that the warehouse lies in the same tenant and branch.
  */
 namespace Platform.Modules.Inventory;
 using Platform.Shared.Contracts;
+using System.Runtime.CompilerServices;
 
 public enum StockMovementKind { Sale,Purchase,Transfer,Waste,Count,Adjustment,Return,Production }
 public interface IInventoryAuthorization { bool CanAccess(Guid tenantId,Guid branchId); }
@@ -27,7 +29,7 @@ public sealed class InventoryService
  /// A blank name throws inside Execute, before anything is cached, so a retry with the same key
  /// runs again.
  /// </summary>
- public WarehouseDto CreateWarehouse(CreateWarehouseRequest request){Authorize(request.TenantId,request.BranchId);return Execute(request.IdempotencyKey,()=>{if(string.IsNullOrWhiteSpace(request.Name))throw new ArgumentException("Warehouse name is required.",nameof(request));var w=new WarehouseDto(IdGenerator.NewId(),request.TenantId,request.BranchId,request.Name.Trim());_warehouses.Add(w);return w;});}
+ public WarehouseDto CreateWarehouse(CreateWarehouseRequest request){Authorize(request.TenantId,request.BranchId);return Execute(request.TenantId,request.BranchId,request.IdempotencyKey,()=>{if(string.IsNullOrWhiteSpace(request.Name))throw new ArgumentException("Warehouse name is required.",nameof(request));var w=new WarehouseDto(IdGenerator.NewId(),request.TenantId,request.BranchId,request.Name.Trim());_warehouses.Add(w);return w;});}
  public IReadOnlyList<WarehouseDto> Warehouses(Guid tenantId,Guid branchId){Authorize(tenantId,branchId);return _warehouses.Where(x=>x.TenantId==tenantId&&x.BranchId==branchId).ToArray();}
  /// <summary>
  /// A recipe needs at least one line, and every quantity must be above zero. No idempotency key is
@@ -40,12 +42,12 @@ public sealed class InventoryService
   // Quantity is signed: positive adds stock and negative removes it. Zero is rejected before
   // Execute runs.
   if(request.Quantity==0)throw new ArgumentException("Quantity cannot be zero.",nameof(request));
-  return Execute(request.IdempotencyKey,()=>AppendCore(request.TenantId,request.BranchId,request.WarehouseId,request.ProductId,request.Quantity,request.Kind,request.ReferenceId));
+  return Execute(request.TenantId,request.BranchId,request.IdempotencyKey,()=>AppendCore(request.TenantId,request.BranchId,request.WarehouseId,request.ProductId,request.Quantity,request.Kind,request.ReferenceId));
  }
  public IReadOnlyList<StockMovementDto> Transfer(TransferStockRequest request)
  {
   Authorize(request.TenantId,request.BranchId);if(request.Quantity<=0)throw new ArgumentException("Quantity must be positive.",nameof(request));
-  return Execute<IReadOnlyList<StockMovementDto>>(request.IdempotencyKey,()=>
+  return Execute<IReadOnlyList<StockMovementDto>>(request.TenantId,request.BranchId,request.IdempotencyKey,()=>
   {
    // Both warehouses are checked before either movement is written, so a bad destination never
    // leaves a one-sided transfer.
@@ -58,14 +60,14 @@ public sealed class InventoryService
  public StockMovementDto Adjust(AdjustStockRequest request)
  {
   Authorize(request.TenantId,request.BranchId);if(string.IsNullOrWhiteSpace(request.Reason))throw new ArgumentException("Reason is required.",nameof(request));
-  return Execute(request.IdempotencyKey,()=>AppendCore(request.TenantId,request.BranchId,request.WarehouseId,request.ProductId,request.Quantity,StockMovementKind.Adjustment,request.AdjustmentId));
+  return Execute(request.TenantId,request.BranchId,request.IdempotencyKey,()=>AppendCore(request.TenantId,request.BranchId,request.WarehouseId,request.ProductId,request.Quantity,StockMovementKind.Adjustment,request.AdjustmentId));
  }
  public IReadOnlyList<StockMovementDto> Consume(ConsumeRequest request)
  {
   Authorize(request.TenantId,request.BranchId);
   // Each order line with a recipe writes one Sale movement per ingredient. A recipe using 0.2 of
   // an ingredient, with a line quantity of 3, records -0.6. Lines without a recipe write nothing.
-  return Execute<IReadOnlyList<StockMovementDto>>(request.IdempotencyKey,()=>{var result=new List<StockMovementDto>();foreach(var line in request.Lines){if(_recipes.TryGetValue(line.ProductId,out var recipe))foreach(var ingredient in recipe.Lines)result.Add(AppendCore(request.TenantId,request.BranchId,request.WarehouseId,ingredient.ProductId,-ingredient.Quantity*line.Quantity,StockMovementKind.Sale,request.OrderId));}return result;});
+  return Execute<IReadOnlyList<StockMovementDto>>(request.TenantId,request.BranchId,request.IdempotencyKey,()=>{var result=new List<StockMovementDto>();foreach(var line in request.Lines){if(_recipes.TryGetValue(line.ProductId,out var recipe))foreach(var ingredient in recipe.Lines)result.Add(AppendCore(request.TenantId,request.BranchId,request.WarehouseId,ingredient.ProductId,-ingredient.Quantity*line.Quantity,StockMovementKind.Sale,request.OrderId));}return result;});
  }
  /// <summary>
  /// A purchase of +10 followed by a transfer out of -4 gives 6. A product with no movements returns
@@ -80,6 +82,6 @@ public sealed class InventoryService
  /// When the action throws, nothing is stored, so the same key can be retried. The cached object is
  /// cast back to T.
  /// </summary>
- T Execute<T>(IdempotencyKey key,Func<T> action){if(string.IsNullOrWhiteSpace(key.Value))throw new ArgumentException("Idempotency key is required.",nameof(key));if(_idempotent.TryGetValue(key.Value,out var previous))return(T)previous;var value=action();_idempotent[key.Value]=value!;return value;}
+ T Execute<T>(Guid tenantId,Guid branchId,IdempotencyKey key,Func<T> action,[CallerMemberName]string operation=""){if(string.IsNullOrWhiteSpace(key.Value))throw new ArgumentException("Idempotency key is required.",nameof(key));var scoped=$"{tenantId}:{branchId}:{operation}:{key.Value}";if(_idempotent.TryGetValue(scoped,out var previous))return(T)previous;var value=action();_idempotent[scoped]=value!;return value;}
  internal sealed class SystemClock:IClock{public DateTimeOffset UtcNow=>DateTimeOffset.UtcNow;}
 }

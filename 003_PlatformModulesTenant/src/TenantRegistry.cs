@@ -39,11 +39,12 @@ public sealed class TenantRegistry
         EnsureTenant(tenantId); var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         Merge("company", tenantId, result);
         // The brand comes from the registered branch. An unknown branch id skips the brand layer,
-        // but that branch's own settings still merge.
-        Guid? brandId = branchId.HasValue && _branches.TryGetValue(branchId.Value, out var b) ? b.BrandId : null;
+        // but that branch's own settings still merge. A branch or department registered under
+        // another tenant is refused.
+        Guid? brandId = branchId.HasValue && _branches.TryGetValue(branchId.Value, out var b) ? (b.TenantId == tenantId ? b.BrandId : throw new InvalidOperationException("Branch does not belong to tenant.")) : null;
         if (brandId is { } bid) Merge("brand", bid, result);
         if (branchId is { } bh) Merge("branch", bh, result);
-        if (departmentId is { } dep) Merge("department", dep, result);
+        if (departmentId is { } dep) { if (_departments.TryGetValue(dep, out var d) && d.TenantId != tenantId) throw new InvalidOperationException("Department does not belong to tenant."); Merge("department", dep, result); }
         return new EffectiveConfiguration(result);
     }
     private void EnsureTenant(Guid tenantId) { if (!_companies.TryGetValue(tenantId, out var c) || !c.IsActive) throw new InvalidOperationException("Tenant does not exist or is inactive."); }
