@@ -1,6 +1,6 @@
 /*
- * Tenant registry rules, layered configuration and branch scopes, used as the 001_part program
- * uses the registry.
+ * Tenant registry rules, layered configuration and branch scopes, used as the Platform.SelfChecks
+ * program uses the registry.
  */
 using Platform.Modules.Tenant;
 
