@@ -42,8 +42,8 @@ public sealed class TenantRegistry
         // but that branch's own settings still merge. A branch or department registered under
         // another tenant is refused.
         Guid? brandId = branchId.HasValue && _branches.TryGetValue(branchId.Value, out var b) ? (b.TenantId == tenantId ? b.BrandId : throw new InvalidOperationException("Branch does not belong to tenant.")) : null;
-        if (brandId is { } bid) Merge("brand", bid, result);
-        if (branchId is { } bh) Merge("branch", bh, result);
+        if (brandId is { } brand) Merge("brand", brand, result);
+        if (branchId is { } branch) Merge("branch", branch, result);
         if (departmentId is { } dep) { if (_departments.TryGetValue(dep, out var d) && d.TenantId != tenantId) throw new InvalidOperationException("Department does not belong to tenant."); Merge("department", dep, result); }
         return new EffectiveConfiguration(result);
     }
